@@ -98,7 +98,10 @@ namespace Subassembly{
                 System.CodeDom.Compiler.CompilerResults compileResult = provider.CompileAssemblyFromSource(cp, new[] { sourceCodes });
                 if (compileResult.Errors.HasErrors)
                 {
-                    throw new ApplicationException("Failed to compile assembly from source!" + compileResult.Errors.ToString());
+                    string errors = "";
+                    foreach (System.CodeDom.Compiler.CompilerError error in compileResult.Errors)
+                        errors += System.Environment.NewLine + error.ToString();
+                    throw new ApplicationException("Failed to compile assembly from source!" + errors);
                 }
             }
             finally
