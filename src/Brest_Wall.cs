@@ -39,8 +39,6 @@ namespace Subassembly{
 				if(proxyLastWriteTime < templateLastWriteTime)
 					needToRecompile = true;
 			}
-			else
-				return;
 			
 			// Recompile the dll
 			if(needToRecompile){

@@ -32,6 +32,15 @@ namespace Subassembly{
 			Assert.True(File.Exists(Path.Combine(dir, Proxy)));
 		}
 
+		[Fact]
+		public void ExistingProxyIsLoadedWhenNoTemplateIsBesideTheHost(){
+			string dir = Lay(), output;
+			Run(dir, out output);
+			File.Delete(Path.Combine(dir, Template));
+			Assert.Equal(0, Run(dir, out output));
+			Assert.Contains("Draw Brest_Wall b365b55da47a4069b1cfbfd9f0073ce8 13.3.854.0", output);
+		}
+
 		[Theory]
 		[InlineData(-1, true)]
 		[InlineData(0, false)]
