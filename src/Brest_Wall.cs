@@ -66,8 +66,8 @@ namespace Subassembly{
 		}
 		
 		private static void InitializeMethods(string dllFile){
-			// Any load, type lookup or construction failure is swallowed, so some fields may stay
-			// null, and later calls raise NullReferenceException instead of the original error.
+			// Any load, type lookup or construction failure is raised with the dll's path, so the
+			// type fails to initialize with the original error as its cause.
 			try{
 				System.Reflection.Assembly dllAssembly = System.Reflection.Assembly.LoadFrom(dllFile);
 				// The template must define this type name; with throwOnError true, a missing type
@@ -80,7 +80,8 @@ namespace Subassembly{
 				_GetOutputParametersMethod = type.GetMethod("GetOutputParameters");
 				_subassemblyProxy = Activator.CreateInstance(type);
 			}
-			catch(Exception){
+			catch(Exception e){
+				throw new ApplicationException("Failed to load the proxy dll " + dllFile + "!", e);
 			}
 		}
 
