@@ -86,7 +86,7 @@ namespace Subassembly{
 		}
 
 		private static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath){
-			// Passing true generates the dll in memory as well as writing it to outputDLLPath.
+			// Passing true includes debug information, so a symbol file is written beside the dll.
 			System.CodeDom.Compiler.CompilerParameters cp = new System.CodeDom.Compiler.CompilerParameters(assembliesReferenced, outputDLLPath, true);
             cp.GenerateExecutable = false;
             
